@@ -220,7 +220,7 @@ namespace SOLNOTEC.Devices
             {
                 // Stop is only sent while a player is active.
                 if (playerId >= 0)
-                    kodiServer.action("Player.Stop");
+                    kodiServer.action("stop");
             }
 
             kodiServer.onUpdate?.Invoke(this);
@@ -393,7 +393,7 @@ namespace SOLNOTEC.Devices
 
         private void stop()
         {
-            kodiServer.action("Player.Stop");
+            kodiServer.action("stop");
         }
 
         private void nextPressed(SOLNOTECCommandFunction function)
@@ -403,7 +403,7 @@ namespace SOLNOTEC.Devices
 
         private void next()
         {
-            kodiServer.action("Player.SkipNext");
+            kodiServer.action("skipnext");
         }
 
         private void previousPressed(SOLNOTECCommandFunction function)
@@ -413,7 +413,7 @@ namespace SOLNOTEC.Devices
 
         private void previous()
         {
-            kodiServer.action("Player.SkipPrevious");
+            kodiServer.action("skipprevious");
         }
 
         private void forwardSkipPressed(SOLNOTECCommandFunction function)
@@ -423,7 +423,7 @@ namespace SOLNOTEC.Devices
 
         private void forwardSkip()
         {
-            kodiServer.action("next");
+            kodiServer.action("stepforward");
         }
 
         private void reverseSkipPressed(SOLNOTECCommandFunction function)
@@ -433,7 +433,7 @@ namespace SOLNOTEC.Devices
 
         private void reverseSkip()
         {
-            kodiServer.action("previous");
+            kodiServer.action("stepback");
         }
 
         private void forwardScanPressed(SOLNOTECCommandFunction function)
@@ -443,7 +443,7 @@ namespace SOLNOTEC.Devices
 
         private void forwardScan()
         {
-            kodiServer.action("increment");
+            kodiServer.action("fastforward");
         }
 
         private void reverseScanPressed(SOLNOTECCommandFunction function)
@@ -453,7 +453,7 @@ namespace SOLNOTEC.Devices
 
         private void reverseScan()
         {
-            kodiServer.action("decrement");
+            kodiServer.action("rewind");
         }
 
         private void upPressed(SOLNOTECCommandFunction function)

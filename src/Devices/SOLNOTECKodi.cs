@@ -182,6 +182,7 @@ namespace SOLNOTEC.Devices
             tcp.onInvalidAddress    = ex =>
             {
                 onConsole?.Invoke($"有効なIPAddressでない:{host}");
+                onInvalidAddress?.Invoke();
                 if (player.isAvailable)
                 {
                     player.isAvailable = false;
@@ -478,12 +479,30 @@ namespace SOLNOTEC.Devices
             var parameters = new JObject
             {
                 { "playerid", playerId },
-                { "properties", new JArray("title") }
+                { "properties", new JArray("title", "artist", "director", "album", "showtitle", "season", "episode", "duration") }
             };
             request("Player.GetItem", parameters, item => OnPlayerItem(playerId, playerType, item));
         }
 
-        public bool request(string method, JObject parameters, Action<JToken> onResult)
+        /// <summary>
+        /// Gets the player's speed, then applies id, type, speed and the item to the player.
+        /// </summary>
+        void OnPlayerItem(int playerId, string playerType, JToken result)
+        {
+            onConsole?.Invoke("OnPlayerItem " + result?.ToString(Formatting.None));
+            var parameters = new JObject
+            {
+                { "playerid", playerId },
+                { "properties", new JArray("speed") }
+            };
+            request("Player.GetProperties", parameters, properties =>
+            {
+                if (player.apply(playerId, playerType, (int?)properties?["speed"], result?["item"]))
+                    onUpdate?.Invoke(player);
+            });
+        }
+
+        public bool request(string method, JObject parameters = null, Action<JToken> onResult = null)
         {
             onConsole?.Invoke($"request({method}) enabled={enabled}");
             if (!enabled || disposed || string.IsNullOrEmpty(method))

@@ -176,7 +176,7 @@ namespace SOLNOTEC.License
 
         private void print(string message)
         {
-            CrestronConsole.PrintLine(moduleName + " v" + message);
+            CrestronConsole.PrintLine(moduleName + " v" + driverVersion + ": " + message);
         }
     }
 }

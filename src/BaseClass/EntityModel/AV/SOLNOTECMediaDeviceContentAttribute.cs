@@ -1,0 +1,8 @@
+namespace SOLNOTEC.BaseClass.EntityModel.AV
+{
+    public enum SOLNOTECMediaDeviceContentAttribute
+    {
+        Video,
+        Audio
+    }
+}
