@@ -336,7 +336,10 @@ namespace SOLNOTEC.Devices
         private static string text(JToken token)
         {
             // Missing tokens and JSON null give an empty string. Text values are trimmed, so
-            // whitespace-only counts as empty.
+            // whitespace-only counts as empty. A list, such as Kodi's director, is joined.
+            if (token is JArray list)
+                return string.Join(", ", list.Select(text).Where(name => name != string.Empty));
+
             return token != null && token.Type != JTokenType.Null ? (((string)token) ?? string.Empty).Trim() : string.Empty;
         }
 

@@ -105,7 +105,7 @@ namespace SOLNOTEC.License
                 // Regex.Escape is needed because '+' is a quantifier. The pattern matches text
                 // like "Simpl+ v1.2" or "S+ v 3:4": one or more spaces before v, optional spaces
                 // after it, and a dot or colon between the numbers. "Simpl+" is tried first.
-                found = Regex.Match(comments ?? string.Empty, Regex.Escape(prefix) + @"[ ]+v[ ]*([0-9]+)[.:]([0-9]+)");
+                found = Regex.Match(comments ?? string.Empty, Regex.Escape(prefix) + @"[ ]+v[ ]*(([0-9]+)[.:]([0-9]+))");
                 if (found.Success)
                     break;
             }
