@@ -168,7 +168,8 @@ namespace SOLNOTEC.Tests
             waitFor(() => sentCount("pagedown") == 1);
 
             kodi.player.menu.onUp(SOLNOTECCommandFunction.High);
-            Thread.Sleep(12000);
+            waitFor(() => sentCount("Input.Up") == 41, 15000);
+            Thread.Sleep(600);
             Assert.Equal(41, sentCount("Input.Up"));
             Assert.Empty(errors);
         }
@@ -252,9 +253,9 @@ namespace SOLNOTEC.Tests
                 Thread.Sleep(200);
                 client.GetStream().Write(message, split, message.Length - split);
                 waitFor(() => notified.Count == 2);
+                Assert.True(kodi.player.isAvailable);
             }
             Assert.Equal(new[] { "Other.OnTest a}\"{é", "Other.OnNext " }, notified);
-            Assert.True(kodi.player.isAvailable);
             listener.Stop();
         }
     }
