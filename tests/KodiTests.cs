@@ -108,6 +108,7 @@ namespace SOLNOTEC.Tests
         [Fact]
         public void PlayingAFileShowsItsStatusAndContentAndTransportDrivesIt()
         {
+            bool pinged = false;
             link();
             playTone();
             waitFor(() => playback.contentInfo.Title == "tone.wav" && playback.contentInfo.Description == "From 60 sec");
@@ -126,8 +127,9 @@ namespace SOLNOTEC.Tests
             playback.onStop(SOLNOTECCommandFunction.Low);
             expect(SOLNOTECMediaPlaybackPlaybackStatus.Stop, playback.onStop);
             Assert.Equal(string.Empty, playback.contentInfo.Title);
-            playTone();
-            expect(SOLNOTECMediaPlaybackPlaybackStatus.Stop, playback.onNext);
+            playback.onNext(SOLNOTECCommandFunction.Pulse);
+            kodi.request("JSONRPC.Ping", null, result => pinged = true);
+            waitFor(() => pinged);
             Assert.Empty(errors);
         }
 
