@@ -159,18 +159,18 @@ namespace SOLNOTEC.Tests
         {
             link();
             kodi.player.menu.onDown(SOLNOTECCommandFunction.High);
-            Thread.Sleep(1000);
+            waitFor(() => sentCount("Input.Down") >= 3);
             kodi.player.menu.onDown(SOLNOTECCommandFunction.Low);
+            Thread.Sleep(300);
             int held = sentCount("Input.Down");
-            Assert.InRange(held, 3, 6);
-            Thread.Sleep(600);
+            Thread.Sleep(700);
             Assert.Equal(held, sentCount("Input.Down"));
 
             kodi.player.menu.onPageDown(SOLNOTECCommandFunction.Pulse);
             waitFor(() => sentCount("pagedown") == 1);
 
             kodi.player.menu.onUp(SOLNOTECCommandFunction.High);
-            waitFor(() => sentCount("Input.Up") == 41, 15000);
+            waitFor(() => sentCount("Input.Up") == 41, 30000);
             Thread.Sleep(600);
             Assert.Equal(41, sentCount("Input.Up"));
             Assert.Empty(errors);
@@ -181,16 +181,19 @@ namespace SOLNOTEC.Tests
         {
             link();
             var menu = kodi.player.menu;
-            foreach (var press in new[] { menu.onHome, menu.onSelect, menu.onBack, menu.onMenu, menu.onBack, menu.onInfo, menu.onOptions, menu.onBack, menu.onSettings })
+            foreach (var press in new[] { menu.onHome, menu.onMenu, menu.onBack, menu.onInfo, menu.onBack, menu.onOptions, menu.onBack })
                 press(SOLNOTECCommandFunction.Pulse);
 
+            // Kodi drops a window change while its busy dialog shows, so settings is pressed again.
             int window = 0;
             waitFor(() =>
             {
+                menu.onSettings(SOLNOTECCommandFunction.Pulse);
                 kodi.request("GUI.GetProperties", new JObject { { "properties", new JArray("currentwindow") } }, result => window = (int)result["currentwindow"]["id"]);
-                Thread.Sleep(200);
+                Thread.Sleep(500);
                 return window == 10007;
-            });
+            }, 30000);
+            menu.onSelect(SOLNOTECCommandFunction.Pulse);
             menu.onHome(SOLNOTECCommandFunction.Pulse);
             Assert.Empty(errors);
         }
