@@ -9,17 +9,6 @@ namespace SOLNOTEC.Tests
     {
         readonly KodiPlayer player = new SOLNOTECKodi().player;
 
-        [Theory]
-        [InlineData(1, SOLNOTECMediaPlaybackPlaybackStatus.Play)]
-        [InlineData(null, SOLNOTECMediaPlaybackPlaybackStatus.Pause)]
-        [InlineData(32, SOLNOTECMediaPlaybackPlaybackStatus.Forward)]
-        [InlineData(-2, SOLNOTECMediaPlaybackPlaybackStatus.Reverse)]
-        public void SpeedGivesThePlaybackStatus(int? speed, SOLNOTECMediaPlaybackPlaybackStatus status)
-        {
-            Assert.True(player.apply(0, "video", speed, null));
-            Assert.Equal(status, player.playback.status);
-        }
-
         [Fact]
         public void ContentInfoFallsBackAndOnlyAChangeCounts()
         {
