@@ -18,7 +18,7 @@ if ! listening; then
     while [ -e "/tmp/.X$display-lock" ]; do display=$((display + 1)); done
     setsid Xvfb ":$display" -screen 0 1280x720x24 >"$home/xvfb.log" 2>&1 < /dev/null &
     sleep 1
-    (cd "$home" && HOME="$home" DISPLAY=":$display" setsid kodi --standalone >kodi.log 2>&1 < /dev/null &)
+    (cd "$home" && HOME="$home" DISPLAY=":$display" exec setsid kodi --standalone) >"$home/kodi.log" 2>&1 < /dev/null &
     for _ in $(seq 1 120); do listening && break; sleep 1; done
     listening || { echo "Kodi did not answer on 127.0.0.1:9090"; tail -20 "$home/kodi.log"; exit 1; }
 fi
