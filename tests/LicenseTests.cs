@@ -80,7 +80,7 @@ namespace SOLNOTEC.Tests
         [Fact]
         public void ProgramVersionIsReadFromTheProgramCommentsOnceFound()
         {
-            string comments = Path.Combine(CrestronConsole.root, "progComments1.txt");
+            string comments = Path.Combine(Directory.CreateDirectory(CrestronConsole.root).FullName, "progComments1.txt");
             File.Delete(comments);
             Assert.Equal(string.Empty, SOLNOTECHomeVersion.version());
             Assert.True(SOLNOTECHomeVersion.atLeast(1, 0, true));
