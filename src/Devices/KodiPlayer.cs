@@ -69,32 +69,32 @@ namespace SOLNOTEC.Devices
                 SOLNOTECMediaDeviceContentAttribute.Audio
             };
 
-            // The nodes, the connector and the routes all use the keys "output" and "source",
-            // matching cOutput and cSource. The connector's Node and the route source lists refer
-            // to node keys, so renaming a key means renaming every use.
+            // The nodes, the connector and the routes all use the keys cOutput ("output") and
+            // cSource ("source"). The connector's Node and the route source lists refer to node
+            // keys.
             media.hasNodeSubContainers = false;
             media.hasRoute = false;
 
             // *** Just one output, no subcontainers
 
             // For unspecified output use key "output"
-            media.nodes["output"] = new SOLNOTECMediaDeviceNode() { Entity = null, Name = "?", ContentAttributes = attributes, SubContainerId = null };
+            media.nodes[cOutput] = new SOLNOTECMediaDeviceNode() { Entity = null, Name = "?", ContentAttributes = attributes, SubContainerId = null };
 
             // For unspecified output use key "output"
-            media.connectors["output"] = new SOLNOTECMediaDeviceConnector() { Name = "?", Node = "output", Group = null, SlotLabel = null, Type = SOLNOTECMediaDeviceConnectorType.Hdmi, ContentAttributes = attributes };
+            media.connectors[cOutput] = new SOLNOTECMediaDeviceConnector() { Name = "?", Node = cOutput, Group = null, SlotLabel = null, Type = SOLNOTECMediaDeviceConnectorType.Hdmi, ContentAttributes = attributes };
 
             // *** Just one input, no subcontainers
 
             // For unspecified input use key "source"
-            media.nodes["source"] = new SOLNOTECMediaDeviceNode() { Entity = null, Name = "?", ContentAttributes = attributes, SubContainerId = null };
+            media.nodes[cSource] = new SOLNOTECMediaDeviceNode() { Entity = null, Name = "?", ContentAttributes = attributes, SubContainerId = null };
 
             // For unspecified input use key "source"
             // In the below, Video=source and Audio=source
-            media.availableRoutes["output"] = new SOLNOTECMediaDeviceAvailableRoute() { VideoSources = new List<string> { "source" }, AudioSources = new List<string> { "source" }, PermanentlyActive = true };
+            media.availableRoutes[cOutput] = new SOLNOTECMediaDeviceAvailableRoute() { VideoSources = new List<string> { cSource }, AudioSources = new List<string> { cSource }, PermanentlyActive = true };
 
              // The active route mirrors the only available route, which is permanently active, so
              // it is never switched.
-             media.activeRoutes["output"] = new SOLNOTECMediaDeviceActiveRoute() { Video = "source", Audio = "source" };
+             media.activeRoutes[cOutput] = new SOLNOTECMediaDeviceActiveRoute() { Video = cSource, Audio = cSource };
         }
 
         private void setupPlayback()
@@ -233,14 +233,12 @@ namespace SOLNOTEC.Devices
         /// </summary>
         public bool apply(int id, string type, int? speed, JToken item)
         {
-            bool result;
-
             onConsole?.Invoke($"KodiPlayer.apply: player={id}, type={type}, speed={speed}");
 
             try
             {
-                SOLNOTECMediaPlaybackContentInfo cclContentInfo;
-                SOLNOTECMediaPlaybackPlaybackStatus cclStatus = SOLNOTECMediaPlaybackPlaybackStatus.Stop;
+                SOLNOTECMediaPlaybackContentInfo contentInfo;
+                SOLNOTECMediaPlaybackPlaybackStatus status = SOLNOTECMediaPlaybackPlaybackStatus.Stop;
 
                 if (id >= 0)
                 {
@@ -248,18 +246,18 @@ namespace SOLNOTEC.Devices
                     // 32), and below 0 is Reverse (e.g. -2).
                     switch (speed ?? 0)
                     {
-                        case 1: cclStatus = SOLNOTECMediaPlaybackPlaybackStatus.Play; break;
-                        case 0: cclStatus = SOLNOTECMediaPlaybackPlaybackStatus.Pause; break;
-                        default: cclStatus = (speed > 1) ? SOLNOTECMediaPlaybackPlaybackStatus.Forward : SOLNOTECMediaPlaybackPlaybackStatus.Reverse; break;
+                        case 1: status = SOLNOTECMediaPlaybackPlaybackStatus.Play; break;
+                        case 0: status = SOLNOTECMediaPlaybackPlaybackStatus.Pause; break;
+                        default: status = (speed > 1) ? SOLNOTECMediaPlaybackPlaybackStatus.Forward : SOLNOTECMediaPlaybackPlaybackStatus.Reverse; break;
                     }
                 }
 
                 // An item sent along with a negative id is ignored.
-                cclContentInfo = parseContentInfo(id < 0 ? null : item);
+                contentInfo = parseContentInfo(id < 0 ? null : item);
 
                 // Only these fields are compared, e.g. "Play;Title;Artist;Album;S1 E3". A change
                 // in anything not in this string does not count as a change.
-                string state = $"{cclStatus};{cclContentInfo.Title};{cclContentInfo.Artist};{cclContentInfo.Album};{cclContentInfo.Description}";
+                string state = $"{status};{contentInfo.Title};{contentInfo.Artist};{contentInfo.Album};{contentInfo.Description}";
 
                 lock (stateLock)
                 {
@@ -274,20 +272,18 @@ namespace SOLNOTEC.Devices
                 }
 
                 // Written outside the lock, after lastState already holds the new state.
-                playback.status = cclStatus;
-                playback.contentInfo = cclContentInfo;
+                playback.status = status;
+                playback.contentInfo = contentInfo;
 
-                result = true;
+                return true;
             }
             catch (Exception e)
             {
                 // Any failure is reported and treated as no change.
                 onException?.Invoke("KodiPlayer.apply", e);
 
-                result = false;
+                return false;
             }
-
-            return result;
         }
 
         /// <summary>
