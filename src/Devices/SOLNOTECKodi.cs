@@ -75,7 +75,7 @@ namespace SOLNOTEC.Devices
         SOLNOTECTimer repeatTimer;
         int repeatCount;
 
-        SOLNOTEC.Support.SOLNOTECTcp connection;
+        SOLNOTECTcp connection;
         PCQueue<KodiRequest> queue;
         readonly object pendingLock = new object();
         readonly StringBuilder rxBuffer = new StringBuilder();
@@ -176,7 +176,7 @@ namespace SOLNOTEC.Devices
             if (host.Length == 0)
                 return false;
 
-            var tcp = new SOLNOTEC.Support.SOLNOTECTcp();
+            var tcp = new SOLNOTECTcp();
             tcp.onConsole           = onConsole;
             tcp.onException         = onException;
             tcp.onInvalidAddress    = ex =>

@@ -96,7 +96,7 @@ namespace SOLNOTEC.License
 
         private static Match match(string comments)
         {
-            onConsole?.Invoke($"SOLNOTECHomeVersion.match");
+            onConsole?.Invoke("SOLNOTECHomeVersion.match");
 
             Match found = Match.Empty;
 
