@@ -25,7 +25,7 @@ namespace SOLNOTEC.SDK.Device
 
         protected virtual CPLLCSDKExtensionUIButtonList newList(string item, int number)
         {
-            return new CPLLCSDKExtensionUIButtonList(this.ownerDevCompiled(), this.devDeviceType().coverType, 100, item, number);
+            return new CPLLCSDKExtensionUIButtonList(this.owner, this.devDeviceType().coverType, 100, item, number);
         }
     }
 }

@@ -10,17 +10,15 @@ public class CPLLCSDKDeviceListInterlock : CPLLCSDKDeviceButtonList
 
        #endregion
 
-       #region Overriden  methods
+       #region Overridden methods
 
        /// <summary>
        /// Builds an interlock list so Current and setMode have something to cast to.
        /// </summary>
        protected override CPLLCSDKExtensionUIButtonList newList(string item, int number)
        {
-              onConsole? .Invoke(string.Format("CPLLCSDKDeviceListInterlock:{0} newList {1} {2}", this.devDeviceCompiled().Name, item, number));
-              var _devObject = this.ownerDevCompiled();
-              var _devType = this.devDeviceType();
-              return new CPLLCSDKExtensionUIListInterlock(_devObject, _devType.coverType, 100, item, number);
+              onConsole?.Invoke(string.Format("CPLLCSDKDeviceListInterlock:{0} newList {1} {2}", this.device.Name, item, number));
+              return new CPLLCSDKExtensionUIListInterlock(this.owner, this.devDeviceType().coverType, 100, item, number);
        }
 
        #endregion
@@ -36,7 +34,7 @@ public class CPLLCSDKDeviceListInterlock : CPLLCSDKDeviceButtonList
        /// </summary>
        public void setMode(string mode)
        {
-              onConsole?.Invoke("CPLLCSDKDeviceListInterlock:" + this.devDeviceCompiled().Name + " setMode " + mode);
+              onConsole?.Invoke("CPLLCSDKDeviceListInterlock:" + this.device.Name + " setMode " + mode);
               (this._list as CPLLCSDKExtensionUIListInterlock)?.setMode(mode);
        }
 

@@ -1,4 +1,3 @@
-using SOLNOTEC.BaseClass;
 using SOLNOTEC.SDK.Device;
 
 namespace SOLNOTEC.SDK.Extension
@@ -16,16 +15,6 @@ namespace SOLNOTEC.SDK.Extension
 
     public static class CPLLCSDKExtension
     {
-        public static SOLNOTECListButtonsDevice devDeviceCompiled(this CPLLCSDKDeviceButtonList list)
-        {
-            return list.device;
-        }
-
-        public static ICPLLCOwner ownerDevCompiled(this CPLLCSDKDeviceButtonList list)
-        {
-            return list.owner;
-        }
-
         /// <summary>
         /// The cover is chosen by the device's class.
         /// </summary>
