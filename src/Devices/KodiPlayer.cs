@@ -301,7 +301,7 @@ namespace SOLNOTEC.Devices
             info.Title = title != string.Empty ? title : text(item["label"]);
 
             if (item["artist"] is JArray artists && artists.Count > 0) //   list
-                info.Artist = string.Join(", ", artists.Select(artist => text(artist)).Where(name => name != string.Empty));
+                info.Artist = text(artists);
 
             // The director is used when no artist name came through.
             if (info.Artist == string.Empty)
